@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace IxneLio
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace IxneLio.Model
+{
+    public class BatteryInfo
+    {
+    }
+}
