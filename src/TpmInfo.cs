@@ -84,10 +84,10 @@ namespace IxneLio.Model
                             IsEnabled = (bool)info["IsEnabled_InitialValue"];
                             IsActivated = (bool)info["IsActivated_InitialValue"];
                             IsOwned = (bool)info["IsOwned_InitialValue"];
-                            // SpecVersion is a comma-separated list; entries that fail to parse
-                            // become 0, and the list is sorted highest first, so "2.0, 0, 1.16"
-                            // gives 2.0, 1.16, 0.
-                            Versions = ((string)(info["SpecVersion"] ?? "")).Split(',').
+                            // SpecVersion is "version, spec level, spec revision", e.g.
+                            // "2.0, 0, 1.16" or "1.2, 2, 3"; only its first entry is a TPM version,
+                            // so "1.2, 2, 3" gives 1.2. An entry that fails to parse becomes 0.
+                            Versions = ((string)(info["SpecVersion"] ?? "")).Split(',').Take(1).
                                 Select(x => decimal.TryParse(x, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal val) ? val : 0).
                                 OrderByDescending(x => x).
                                 ToList();
