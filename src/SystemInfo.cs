@@ -215,9 +215,12 @@ namespace IxneLio.Model
                             CreateNoWindow = true
                         };
 
-                        Process process = Process.Start(psi);
-                        string output = process.StandardOutput.ReadToEnd().Trim();
-                        process.WaitForExit();
+                        string output;
+                        using (Process process = Process.Start(psi))
+                        {
+                            output = process.StandardOutput.ReadToEnd().Trim();
+                            process.WaitForExit();
+                        }
 
                         // SecureBoot raises a property change, so it is set on the UI thread.
                         Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -433,12 +436,14 @@ namespace IxneLio.Model
             try
             {
                 // gets the OS name
-                var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
-                foreach (var obj in searcher.Get())
+                using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
                 {
-                    Name = (string)obj["Caption"];
-                    Version = new Version((string)obj["Version"] ?? "0.0.0.0");
-                    BuildNumber = int.TryParse((string)obj["BuildNumber"] ?? "0", System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out int iBuild) ? iBuild : 0; 
+                    foreach (var obj in searcher.Get())
+                    {
+                        Name = (string)obj["Caption"];
+                        Version = new Version((string)obj["Version"] ?? "0.0.0.0");
+                        BuildNumber = int.TryParse((string)obj["BuildNumber"] ?? "0", System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out int iBuild) ? iBuild : 0; 
+                    }
                 }
 
 

@@ -138,9 +138,9 @@ namespace IxneLio.Model
             {
                 Title = "Partition",
                 DescShort = "GPT (GUID Partition Table) ist ein modernes Partitionsschema, das größere Laufwerke unterstützt und mehr Partitionen ermöglicht als das ältere MBR-System.",
-                ValueCurrent = info.Storage.BootDevice.Type,
+                ValueCurrent = info.Storage.BootDevice?.Type,
                 ValueGoal = PARTITION_TYPE,
-                ValueReached = (info.Storage.BootDevice.Type == PARTITION_TYPE),
+                ValueReached = (info.Storage.BootDevice?.Type == PARTITION_TYPE),
                 InfoUrl = INFO_PARTITION_TYPE,
             };
 
@@ -175,7 +175,7 @@ namespace IxneLio.Model
                 if (TPM.ValueReached == true || info.Admin == false) // best guess
                 {
                     // Similar CPUs
-                    iRecoms.Add(new JALLAZO_Recommendation(TPM)
+                    iRecoms.Add(new JALLAZO_Recommendation(CPU)
                     {
                         Text = $"Ein ähnlicher Prozessor ist in der Kompatibilitätsliste. Könnte kompatibel sein.",
                         Url = GetRecommendedCPUs(CPU.ValueCurrent)
@@ -194,6 +194,15 @@ namespace IxneLio.Model
                 {
                     Text = $"Der Prozessor befindet nicht in der Kompatibilitätsliste. (zumindest nicht zum Zeitpunkt des letzten Programmupdates)",
                     Url = GetRecommendedCPUs(CPU.ValueCurrent)
+                });
+            }
+
+            if (CPUCores.ValueReached == false)
+            {
+                iRecoms.Add(new JALLAZO_Recommendation(CPUCores)
+                {
+                    Text = $"Der Prozessor ist zu schwach. Windows 11 benötigt mindestens {CPU_CLOCK} MHz und {CPU_CORES} Kerne.",
+                    Url = INFO_URL_SPECS_PROC_PERF
                 });
             }
 
@@ -278,6 +287,23 @@ namespace IxneLio.Model
                 {
                     Text = $"Stellen Sie das Boot-Laufwerk auf GPT um." + (BootMode.ValueReached != true ? " (ACHTUNG: Bitte nur umstellen, falls ihr System UEFI unterstützt.)" : ""),
                     Url = INFO_PARTITION_TYPE
+                });
+            }
+            // While dxdiag still runs, DX12 and WDDM are null and no recommendation is added yet.
+            if (DXdiag.ValueReached == false)
+            {
+                iRecoms.Add(new JALLAZO_Recommendation(DXdiag)
+                {
+                    Text = $"Die Grafikkarte unterstützt DirectX 12 nicht. Windows 11 benötigt eine Grafikkarte mit DirectX 12.",
+                    Url = INFO_GFX
+                });
+            }
+            if (WDDM.ValueReached == false)
+            {
+                iRecoms.Add(new JALLAZO_Recommendation(WDDM)
+                {
+                    Text = $"Der Grafiktreiber unterstützt WDDM 2.0 nicht. Bitte aktualisieren Sie den Grafiktreiber.",
+                    Url = INFO_GFX
                 });
             }
 

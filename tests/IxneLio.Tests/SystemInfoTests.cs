@@ -65,6 +65,11 @@ namespace IxneLio.Tests
             Assert.Equal("Installable File System", storage.Drives[0].Type);
             Assert.Equal("466 GB", storage.Boot_Size_String);
             Assert.Equal("200 GB", storage.Boot_FreeSpace_String);
+
+            // A system drive on no listed drive leaves no boot device, and the Windows 11 check still runs.
+            var info = Machine("current.xml", ("Win32_OperatingSystem", "SystemDrive", "Z:"));
+            Assert.Null(info.Storage.BootDevice);
+            Assert.False(info.Win11Compat.Comparisons.Single(x => x.Title == "Partition").ValueReached);
         }
 
         [Fact]
@@ -129,6 +134,20 @@ namespace IxneLio.Tests
 
             Assert.All(compat.Comparisons.Take(8), x => Assert.True(x.ValueReached));
             Assert.StartsWith(recommendation, Assert.Single(compat.JALLAZO_Recommendations).Text);
+        }
+
+        [Fact]
+        public void Win11_PerformanceAndGraphicsFailures()
+        {
+            var info = Machine("current.xml", ("Win32_Processor", "NumberOfCores", "1"));
+            info.BootMode = "UEFI";
+            info.SecureBoot = true;
+            typeof(SystemInfo).GetProperty("DX12").SetValue(info, false);
+            typeof(SystemInfo).GetProperty("WDDM").SetValue(info, 1.3m);
+
+            var compat = new Win11_Compatibility(info);
+
+            Assert.Equal(new[] { "Prozessorleistung", "DirectX", "WDDM" }, compat.JALLAZO_Recommendations.Select(x => x.BasedOn?.Title));
         }
 
         [Fact]
