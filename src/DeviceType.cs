@@ -1,8 +1,3 @@
-using System.Collections.Concurrent;
-using System.Management;
-using System.Security.Principal;
-using System.Windows;
-
 namespace IxneLio.Model
 {
     public enum DeviceType

@@ -1,7 +1,5 @@
 using IxneLio.Pages;
-using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace IxneLio.Model
 {
@@ -46,8 +44,7 @@ namespace IxneLio.Model
             groupKeyValue.Group = "Known";
             if(FriendlyValueParams != null && FriendlyValueParams.Count > 0)
             {
-                // A null value throws here whenever value mappings exist.
-                Type valuetype = value.GetType();
+                // A null value throws at Equals below whenever value mappings exist.
                 foreach(var keyvaluepair in FriendlyValueParams)
                 {
                     // Equals is type-sensitive, so a boxed int never matches a boxed ushort or
