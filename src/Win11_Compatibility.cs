@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Runtime.InteropServices;
 
 namespace IxneLio.Model
 {
@@ -109,7 +108,7 @@ namespace IxneLio.Model
                 DescShort = "RAM (Random Access Memory) ist der Arbeitsspeicher eines Computers, in dem Daten temporär gespeichert werden, damit der Prozessor schnell darauf zugreifen kann.",
                 ValueCurrent = info.RAM.FullName,
                 ValueGoal = $"{Win11_Compatibility.RAM} GB",
-                ValueReached = (info.RAM.CapacityGB >= 8 ? true : (info.RAM.CapacityGB >= 4 ? (bool?)null : false)),
+                ValueReached = (info.RAM.CapacityGB >= 8 ? true : (info.RAM.CapacityGB >= Win11_Compatibility.RAM ? (bool?)null : false)),
                 InfoUrl = INFO_URL_SPECS_PROC_RAM,
             };
 
@@ -352,7 +351,7 @@ namespace IxneLio.Model
                 }
             }
             JALLAZO_Recommendations = iRecoms;
-            Comparisons = new List<Model.ComparisonInfo> { TPM, HDD, CPU, CPUCores, RAM, BootMode, SecureBoot, PartType, DXdiag, WDDM };
+            Comparisons = new List<ComparisonInfo> { TPM, HDD, CPU, CPUCores, RAM, BootMode, SecureBoot, PartType, DXdiag, WDDM };
         }
 
         /// <summary>
