@@ -38,7 +38,7 @@ namespace IxneLio.Model
 
         public string BootMode { get; set; }
        
-        private bool? _SecureBoot { get; set; }
+        private bool? _SecureBoot;
 
         public bool? SecureBoot {
             get
@@ -62,7 +62,7 @@ namespace IxneLio.Model
         {
             get
             {
-                return Admin == false && (Tab != null && Tab is TabItem && ((TabItem)Tab).Header != null && ((TabItem)Tab).Header is string && (string)((TabItem)Tab).Header == "Windows 11");
+                return Admin == false && Tab is TabItem tabItem && tabItem.Header as string == "Windows 11";
             }
         }
 
